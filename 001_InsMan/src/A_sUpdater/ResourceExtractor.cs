@@ -1,0 +1,33 @@
+/*
+ * Writes an embedded resource of this executable to a file, creating the target folder first and
+ * replacing any existing file.
+ */
+using System.IO;
+using System.Reflection;
+using System;
+
+namespace A_sUpdater
+{
+    public static class ResourceExtractor
+    {
+        public static void ExtractResourceToFile(string resourceName, string filename)
+        {
+            var lastWriteTime = File.GetLastWriteTime(resourceName);
+            var strDir1 = Path.GetDirectoryName(filename);
+            if (!Directory.Exists(strDir1))
+                Directory.CreateDirectory(strDir1);
+
+            // resourceName must be the full manifest name. FileMode.Create truncates any file
+            // already at filename.
+            using (Stream s = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
+            {
+                using (FileStream fs = new FileStream(filename, FileMode.Create))
+                {
+                    Byte[] b = new Byte[s.Length];
+                    s.Read(b, 0, b.Length);
+                    fs.Write(b, 0, b.Length);
+                }
+            }
+        }
+    }
+}
