@@ -183,6 +183,16 @@ namespace InsMan
     }
 
     /// <summary>
+    /// Exit codes of the update checker; a non-zero exit counts as a failure.
+    /// </summary>
+    public enum ProcessRet
+    {
+        NormalEnd = 0,
+        Restart,
+        Exception
+    }
+
+    /// <summary>
     /// Values run consecutively from Non = 0, and InstallProduct.dataId is cast to this enum.
     /// Removing or reordering any member, even an _unused one, therefore shifts every later number
     /// and changes what stored ids mean.

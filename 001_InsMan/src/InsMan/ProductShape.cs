@@ -7,7 +7,7 @@ namespace InsMan
     public enum ProductShape
     {
         Non = 0, As = 1, Nenpinavi = 2, Flesty = 3, Designer = 4, Reform = 5,
-        MyHomePalette = 6, VelvirioInfo = 100
+        MyHomePalette = 6, VelvirioInfo = 100, AD1 = 7, AD2 = 8
     }
 
     /// <summary>

@@ -6,8 +6,6 @@ using InsMan.Properties;
 
 namespace InsMan.InsPage
 {
-    public enum InstallMode { New = 1, Update = 2, Repair = 3 };
-
     /// <summary>
     /// InstallType.xaml の相互作用ロジック
     /// </summary>
@@ -146,7 +144,7 @@ namespace InsMan.InsPage
         private void ButtonNext_ClickAsync(object sender, RoutedEventArgs e)
         {
             this.Mode = this.buttonNew.IsChecked ? InstallMode.New : InstallMode.Update;
-            Cmn.Log.ModifyLogType(this.buttonNew.IsChecked ? LogType.New : LogType.Update);
+            Cmn.Log.ModifyLogType(this.buttonNew.IsChecked ? LogType.Install : LogType.Update);
             OnOk();
         }
     }

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using InsMan.Cmn;
+using InsMan.Ctrl;
 using Microsoft.WindowsAPICodePack.Dialogs;
 
 namespace InsMan.InsPage

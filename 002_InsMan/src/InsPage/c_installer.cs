@@ -333,7 +333,7 @@ namespace InsMan.InsPage {
     /// RepairType
     /// </summary>
     public partial class RepairType : InsMan.InsPage.InstallPage, System.Windows.Markup.IComponentConnector {
-        public InsMan.InsPage.RepairMode Mode { get; set; }
+        public InsMan.RepairMode Mode { get; set; }
 
         public RepairType() {
             InitializeComponent();

@@ -10,6 +10,7 @@
  */
 using InsMan;
 using InsMan.InsPage;
+using Cmn = InsMan.Cmn;
 using MahApps.Metro;
 using System;
 using System.Collections.Generic;

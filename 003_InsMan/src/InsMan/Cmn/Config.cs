@@ -582,8 +582,8 @@ namespace InsMan.Cmn
         {
             switch (webLiShape)
             {
-                case InsMan.WebLiProductShape.建もの燃費ナビ体験:
-                case InsMan.WebLiProductShape.MADRICAsオンライン体験:
+                case InsMan.WebLiProductShape.建もの燃費ナビ体験版:
+                case InsMan.WebLiProductShape.MADRICAs体験版:
                     return true;
                 default:
                     return false;

@@ -10,7 +10,6 @@ using System;
 using System.Net;
 using System.Threading.Tasks;
 using System.Windows;
-using static InsMan.Cmn.Def;
 
 namespace InsMan.Cmn
 {

@@ -180,7 +180,7 @@ namespace InsMan.Cmn
         /// <param name="productShape">製品区分</param>
         /// <param name="dataShape">データ区分</param>
         /// <param name="ver">データのバージョン</param>
-        public static void DownloadStart(Cmn.ProductShape productShape, Cmn.DataShape dataShape, string ver)
+        public static void DownloadStart(ProductShape productShape, DataShape dataShape, string ver)
         {
             data.ProductShape = productShape;
             data.DataShape = dataShape;
@@ -199,7 +199,7 @@ namespace InsMan.Cmn
         /// <param name="dataShape">データ区分</param>
         /// <param name="ver">データのバージョン</param>
         /// <param name="time">総実行時間</param>
-        public static void DownloadEnd(Cmn.ProductShape productShape, Cmn.DataShape dataShape, string ver, string time)
+        public static void DownloadEnd(ProductShape productShape, DataShape dataShape, string ver, string time)
         {
             data.ProductShape = productShape;
             data.DataShape = dataShape;
@@ -218,7 +218,7 @@ namespace InsMan.Cmn
         /// <param name="productShape">製品区分</param>
         /// <param name="dataShape">データ区分</param>
         /// <param name="ver">データのバージョン</param>
-        public static void ExtractStart(Cmn.ProductShape productShape, Cmn.DataShape dataShape, string ver)
+        public static void ExtractStart(ProductShape productShape, DataShape dataShape, string ver)
         {
             data.ProductShape = productShape;
             data.DataShape = dataShape;
@@ -237,7 +237,7 @@ namespace InsMan.Cmn
         /// <param name="dataShape">データ区分</param>
         /// <param name="ver">データのバージョン</param>
         /// <param name="time">総実行時間</param>
-        public static void ExtractEnd(Cmn.ProductShape productShape, Cmn.DataShape dataShape, string ver, string time)
+        public static void ExtractEnd(ProductShape productShape, DataShape dataShape, string ver, string time)
         {
             data.ProductShape = productShape;
             data.DataShape = dataShape;

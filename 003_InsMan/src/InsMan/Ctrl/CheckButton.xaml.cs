@@ -6,6 +6,7 @@
  * IsEnabled changes, so the logo follows the enabled state whichever is set first. A transparent
  * button spanning all three grid rows catches presses over the whole tile.
  */
+using Cfg = InsMan;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;

@@ -6,6 +6,7 @@
  * derives each ancestor from its direct children, and CheckChildAllItem derives a node from all of
  * its leaves.
  */
+using Cfg = InsMan;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

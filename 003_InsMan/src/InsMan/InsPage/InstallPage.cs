@@ -935,9 +935,9 @@ namespace InsMan.InsPage
             // 製品の修復対象一覧取得(修復なのでxmlなし)
             Install.GetRepairProductDataList(ref repairEschList, installConfig, liInfo, installedList);
 
-            if (mode == RepairMode.LimitedUpdate)
+            if (mode == RepairMode.Program)
             {
-                // 限定更新は一部のみ実施
+                // プログラムのみの修復はプログラムのデータのみ実施
                 repairEschList.RemoveAll(p => false == Config.IsProgramData(p.DataIdShape) );
             }
 

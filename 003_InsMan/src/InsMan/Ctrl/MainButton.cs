@@ -1,0 +1,11 @@
+/*
+ * The main (forward) button of the install pages; it keeps the look and behaviour of Button.
+ */
+using System.Windows.Controls;
+
+namespace InsMan.Ctrl
+{
+    public class MainButton : Button
+    {
+    }
+}
