@@ -61,6 +61,44 @@ namespace InsMan.InsPage
             installerVerText.Text = Install.MakeTitleText();
         }
 
+        private async void LoadedProc(object sender, RoutedEventArgs e)
+        {
+            // 製品ロゴをセット
+            image.Source = Install.GetLogoImage(InstallProductShape);
+
+            // 遷移前に設定されたインストール先は上書きしない
+            if (string.IsNullOrEmpty(textBoxInstallPath.Text))
+            {
+                UpdateInstallTargetPath();
+            }
+
+            if (string.IsNullOrEmpty(textBoxInstallPath.Text))
+            {
+                string installPath;
+                if (Mode == InstallMode.Update)
+                {
+                    Config.ReadInstallTargetDir(out installPath, InstallProductShape);
+                }
+                else
+                {
+                    installPath = Config.GetDefaultInstallPath(InstallProductShape);
+                }
+                textBoxInstallPath.Text = installPath;
+            }
+
+            // GoBackで戻った時も呼ばれるため、ツリーの作成は一度だけ
+            if (DownloadTreeInfo != null)
+            {
+                return;
+            }
+
+            EnableInputCtrl(false);
+
+            await InitTreeItemTaskAsync();
+
+            EnableInputCtrl(true);
+        }
+
         private void TreeViewInstallItem_OnItemMouseLeave()
         {
             InstallProductComment.Text = "";
