@@ -51,7 +51,7 @@ namespace InsMan.InsPage
             treeViewInstallItem.OnItemMouseEnter += TreeViewInstallItem_OnItemMouseEnter;
             treeViewInstallItem.OnItemMouseLeave += TreeViewInstallItem_OnItemMouseLeave;
 
-            NextButtonLabel = new LabelData();
+            NextButtonLabel = new LabelData { Text = "次へ" };
             buttonNext.DataContext = NextButtonLabel;
 
             Loaded += LoadedProc;
@@ -67,11 +67,6 @@ namespace InsMan.InsPage
             image.Source = Install.GetLogoImage(InstallProductShape);
 
             // 遷移前に設定されたインストール先は上書きしない
-            if (string.IsNullOrEmpty(textBoxInstallPath.Text))
-            {
-                UpdateInstallTargetPath();
-            }
-
             if (string.IsNullOrEmpty(textBoxInstallPath.Text))
             {
                 string installPath;

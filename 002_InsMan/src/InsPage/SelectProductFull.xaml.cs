@@ -67,7 +67,7 @@ namespace InsMan.InsPage
         {
             InitializeComponent();
             InitProgressBar();
-            NextButtonLabel = new LabelData();
+            NextButtonLabel = new LabelData { Text = "次へ" };
             buttonNext.DataContext = NextButtonLabel;
 
             Loaded += LoadedProc;
