@@ -194,7 +194,7 @@ namespace InsMan.Cmn
             return Array.Exists(exts, ext => ext == checkExt);
         }
 
-        private static FileAttributes[] ignoreAttrs;
+        private static FileAttributes[] ignoreAttrs = new FileAttributes[0];
 
         private static bool CopyTargetFileAttr(string filename)
         {
@@ -413,7 +413,7 @@ namespace InsMan.Cmn
                         continue;
                     }
                     // ファイルのコピー
-                    var flg = await CopyFile(file, toPath + file.Substring(file.LastIndexOf('\\')));
+                    var flg = await CopyFile(file, toPath + file.Substring(file.LastIndexOf(Path.DirectorySeparatorChar)));
                     if (flg)
                     {
                         ++copyCount;
