@@ -1,0 +1,46 @@
+using System.IO;
+using InsMan.Cmn;
+using InsMan.Flow;
+using Xunit;
+
+namespace InsMan.Tests
+{
+    public class UninstallTests
+    {
+        [Fact]
+        public void DeleteProductInfo_RemovesThatProductOnly()
+        {
+            using (var sb = new Sandbox())
+            {
+                Sandbox.Register(sb.Dir, ProductShape.As, Sandbox.Item(DataShape.As_Program, "1.0.0@2019-01-01"), Sandbox.Item(DataShape.As_Data, "1.0.0@2019-01-01"));
+                Sandbox.Register(sb.Dir, ProductShape.Flesty, Sandbox.Item(DataShape.Flesty_Program, "6.0.0@2019-01-01"));
+                // SaveInstallerData の書く ini（その書込みは kernel32 の ini API で、Mono には無い）
+                var ini = Sandbox.Touch("[InstallType]\r\nNetwork=Online\r\n", sb.Dir, "EXES", "c_installer.ini");
+
+                Assert.True(Uninstaller.DeleteProductInfo(ProductShape.As));
+                Assert.False(Install.IsInstalled(ProductShape.As));
+                Assert.Empty(Sandbox.Loaded(sb.Dir, ProductShape.As));
+                Assert.False(System.IO.File.Exists(ini));
+                Assert.True(Install.IsInstalled(ProductShape.Flesty));
+                Assert.Equal(new[] { "Flesty_Program:6.0.0:7" }, Sandbox.Loaded(sb.Dir, ProductShape.Flesty));
+            }
+        }
+
+        [Fact]
+        public void AllUninstall_RemovesEveryProductAndTheInstaller()
+        {
+            using (var sb = new Sandbox())
+            {
+                Sandbox.Register(sb.Dir, ProductShape.As, Sandbox.Item(DataShape.As_Program, "1.0.0@2019-01-01"));
+                Sandbox.Register(Path.Combine(sb.Dir, "F"), ProductShape.Flesty, Sandbox.Item(DataShape.Flesty_Program, "6.0.0@2019-01-01"));
+                Config.RegInstallerDir(Config.InstalledAppDataPath());
+
+                Uninstaller.AllUninstall();
+                Assert.False(Install.InstalledVELVIRIOProductExists());
+                Assert.False(Config.ReadInstallerDir(out _));
+                Assert.Empty(Sandbox.Loaded(sb.Dir, ProductShape.As));
+                Assert.Empty(Sandbox.Loaded(Path.Combine(sb.Dir, "F"), ProductShape.Flesty));
+            }
+        }
+    }
+}
