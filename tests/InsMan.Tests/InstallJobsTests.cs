@@ -19,6 +19,7 @@ namespace InsMan.Tests
     sealed class Sandbox : IDisposable
     {
         const string RegRoot = @"SOFTWARE\VELVIRIO Inc";
+        public const string UninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\";
         static readonly string AppData = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "VELVIRIO Inc");
         readonly bool hadReg = RegExists(), hadAppData = Directory.Exists(AppData);
         public readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
@@ -32,14 +33,16 @@ namespace InsMan.Tests
         {
             Directory.Delete(Dir, true);
             if (!hadReg) Registry.LocalMachine.DeleteSubKeyTree(RegRoot, false);
+            foreach (var shape in new[] { ProductShape.As, ProductShape.Flesty })
+                Registry.LocalMachine.DeleteSubKeyTree(UninstallKey + Config.ProductName(shape), false);
             if (!hadAppData && Directory.Exists(AppData)) Directory.Delete(AppData, true);
         }
 
-        public static string Touch(string size, params string[] path)
+        public static string Touch(string text, params string[] path)
         {
             var file = Path.Combine(path);
             Directory.CreateDirectory(Path.GetDirectoryName(file));
-            System.IO.File.WriteAllText(file, size);
+            System.IO.File.WriteAllText(file, text);
             return file;
         }
 
@@ -59,9 +62,15 @@ namespace InsMan.Tests
         /// <summary>インストール済みとして記録する（InstallPage.DownloadDataTaskAsync の後半）</summary>
         public static void Register(string dir, ProductShape shape, params InstallProduct[] items)
         {
-            Config.RegInstallTargetDir(dir, shape);
             foreach (var i in items) { i.ProductIdShape = shape; i.installTargetDir = dir; i.licenseId = 7; }
+            Config.RegInstallTargetDir(dir, shape);
+            Install.RegInstallInfoToWindows(dir, items[0], InstallMode.New);
             Config.SaveInstalledProductInfo(items.ToList());
+        }
+
+        public static bool HasUninstallEntry(ProductShape shape)
+        {
+            using (var key = Registry.LocalMachine.OpenSubKey(UninstallKey + Config.ProductName(shape))) return key != null;
         }
 
         public static string[] Loaded(string dir, ProductShape shape)

@@ -17,11 +17,13 @@ namespace InsMan.Tests
                 // SaveInstallerData の書く ini（その書込みは kernel32 の ini API で、Mono には無い）
                 var ini = Sandbox.Touch("[InstallType]\r\nNetwork=Online\r\n", sb.Dir, "EXES", "c_installer.ini");
 
+                Assert.True(Sandbox.HasUninstallEntry(ProductShape.As));
+
                 Assert.True(Uninstaller.DeleteProductInfo(ProductShape.As));
-                Assert.False(Install.IsInstalled(ProductShape.As));
+                Assert.False(Install.IsInstalled(ProductShape.As) || Sandbox.HasUninstallEntry(ProductShape.As));
                 Assert.Empty(Sandbox.Loaded(sb.Dir, ProductShape.As));
                 Assert.False(System.IO.File.Exists(ini));
-                Assert.True(Install.IsInstalled(ProductShape.Flesty));
+                Assert.True(Install.IsInstalled(ProductShape.Flesty) && Sandbox.HasUninstallEntry(ProductShape.Flesty));
                 Assert.Equal(new[] { "Flesty_Program:6.0.0:7" }, Sandbox.Loaded(sb.Dir, ProductShape.Flesty));
             }
         }
@@ -33,10 +35,10 @@ namespace InsMan.Tests
             {
                 Sandbox.Register(sb.Dir, ProductShape.As, Sandbox.Item(DataShape.As_Program, "1.0.0@2019-01-01"));
                 Sandbox.Register(Path.Combine(sb.Dir, "F"), ProductShape.Flesty, Sandbox.Item(DataShape.Flesty_Program, "6.0.0@2019-01-01"));
-                Config.RegInstallerDir(Config.InstalledAppDataPath());
+                Assert.True(Config.ReadInstallerDir(out _));
 
                 Uninstaller.AllUninstall();
-                Assert.False(Install.InstalledVELVIRIOProductExists());
+                Assert.False(Install.InstalledVELVIRIOProductExists() || Sandbox.HasUninstallEntry(ProductShape.As) || Sandbox.HasUninstallEntry(ProductShape.Flesty));
                 Assert.False(Config.ReadInstallerDir(out _));
                 Assert.Empty(Sandbox.Loaded(sb.Dir, ProductShape.As));
                 Assert.Empty(Sandbox.Loaded(Path.Combine(sb.Dir, "F"), ProductShape.Flesty));
