@@ -42,5 +42,27 @@ namespace InsMan.Tests
             Assert.Equal(new[] { "As_Program 1.1.0", "As_Data 1.0.1" },
                 list.Select(p => p.DataIdShape + " " + string.Join(" ", p.dataList.Select(d => d.installVer))));
         }
+
+        /// <summary>
+        /// チェッカーからの更新：チェッカーがパイプに書いた更新一覧を、インストーラーがそのまま受け取る
+        /// （Mono の名前付きパイプにはメッセージモードが無いので、パイプの両端が使う JSON の変換で確かめる）
+        /// </summary>
+        [Fact]
+        public void チェッカーの更新一覧をパイプの文字列で受け渡す()
+        {
+            var list = new List<InstallProduct>
+            {
+                new InstallProduct { ProductIdShape = ProductShape.As, DataIdShape = DataShape.As_Program, installTargetDir = @"C:\A's",
+                    dataList = new List<Data> { new Data { installVer = "1.1.0", dataPath = new List<DataPath> { new DataPath { remotePath = "p", fileSize = 3, admini = "true" } } } } },
+            };
+
+            var received = Json.ToInstallProductList(Json.InstallProductListToStirng(list)).Single();
+
+            Assert.Equal((ProductShape.As, DataShape.As_Program, @"C:\A's", "1.1.0", 3.0),
+                (received.ProductIdShape, received.DataIdShape, received.installTargetDir, received.dataList.Single().installVer, received.dataList.Single().dataPath.Single().fileSize));
+            Assert.True(received.dataList.Single().dataPath.Single().IsAdmini);
+            // 何も受け取れなければ一覧なし
+            Assert.Null(Json.ToInstallProductList(""));
+        }
     }
 }

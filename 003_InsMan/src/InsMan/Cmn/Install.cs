@@ -603,7 +603,7 @@ namespace InsMan.Cmn
 					}
 				};
 				process.Start();
-				process.WaitForExitAsync();
+				process.WaitForExit();
 			}
 			catch (Exception ex)
 			{
