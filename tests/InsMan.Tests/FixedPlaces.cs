@@ -2,18 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Xunit;
 
 namespace InsMan.Tests
 {
     /// <summary>
-    /// 固定の場所（ProgramData、ユーザーフォルダ、環境変数）に書くテストは他と同時に走らせない
+    /// テストが書く固定の場所（テストは並列に走らせない：InstallJobsTests.cs の CollectionBehavior）
     /// </summary>
-    [CollectionDefinition(Name, DisableParallelization = true)]
-    public class FixedPlaces
+    public static class FixedPlaces
     {
-        public const string Name = "fixed places";
-
         /// <summary>
         /// Log.InstallStep が書き足すインストーラーのログ
         /// </summary>

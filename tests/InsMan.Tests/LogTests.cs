@@ -5,7 +5,6 @@ using Xunit;
 
 namespace InsMan.Tests
 {
-    [Collection(FixedPlaces.Name)]
     public class LogTests
     {
         static readonly string ReportLog = Path.Combine(Path.GetDirectoryName(FixedPlaces.InstallerLog), "report.txt");

@@ -6,7 +6,6 @@ using Xunit;
 
 namespace InsMan.Tests
 {
-    [Collection(FixedPlaces.Name)]
     public class OwnUpdateTests
     {
         /// <summary>

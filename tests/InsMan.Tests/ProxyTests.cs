@@ -9,7 +9,6 @@ using Xunit;
 
 namespace InsMan.Tests
 {
-    [Collection(FixedPlaces.Name)]
     public class ProxyTests
     {
         /// <summary>

@@ -5,7 +5,6 @@ using Xunit;
 
 namespace InsMan.Tests
 {
-    [Collection(FixedPlaces.Name)]
     public class UpdateCheckTests
     {
         // 更新情報は実行中の exe と同じ名前の .json

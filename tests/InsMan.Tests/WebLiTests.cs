@@ -5,7 +5,6 @@ using Xunit;
 
 namespace InsMan.Tests
 {
-    [Collection(FixedPlaces.Name)]
     public class WebLiTests
     {
         // WebLi がログイン情報を置く場所（Mono ではホームの .config の下）
