@@ -29,6 +29,21 @@ namespace InsMan.Tests
         }
 
         [Fact]
+        public void DeleteProductInfo_RefusesShapesWithoutAKeyOfTheirOwn()
+        {
+            using (var sb = new Sandbox())
+            {
+                Sandbox.Register(sb.Dir, ProductShape.As, Sandbox.Item(DataShape.As_Program, "1.0.0@2019-01-01"));
+
+                // AD1/AD2 の登録先は共有のルートキーなので、それを消しに行かない
+                foreach (var shape in new[] { ProductShape.Non, ProductShape.VelvirioInfo, ProductShape.AD1, ProductShape.AD2 })
+                    Assert.False(Uninstaller.DeleteProductInfo(shape));
+                Assert.True(Install.IsInstalled(ProductShape.As) && Config.ReadInstallerDir(out _));
+                Assert.Equal(new[] { "As_Program:1.0.0:7" }, Sandbox.Loaded(sb.Dir, ProductShape.As));
+            }
+        }
+
+        [Fact]
         public void AllUninstall_RemovesEveryProductAndTheInstaller()
         {
             using (var sb = new Sandbox())

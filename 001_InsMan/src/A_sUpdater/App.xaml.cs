@@ -131,7 +131,7 @@ namespace A_sUpdater
                     WriteStepLog($"c_installer.exeの更新");
                     //c_installer.exeのバージョン確認
                     var insPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                        "FensaTec", "Installer", "c_installer.exe");
+                        "VELVIRIO Inc", "Installer", "c_installer.exe");
                     // Uses the same rule as for c_updater.exe: the file is skipped only when its
                     // product version is strictly higher than 1.00.007.
                     if (CheckNewVerInstaler(insPath))
@@ -194,14 +194,14 @@ namespace A_sUpdater
             installPath = string.Empty;
             productShape = InsMan.ProductShape.Non;
             //A's
-            if (ReadLocalMachineRegistry(out installPath, @"SOFTWARE\FensaTec\madric A's", "Install"))
+            if (ReadLocalMachineRegistry(out installPath, @"SOFTWARE\VELVIRIO Inc\madric A's", "Install"))
             {
                 productShape = InsMan.ProductShape.As;
                 return true;
             }
 
             //燃費ナビ
-            if (ReadLocalMachineRegistry(out installPath, @"SOFTWARE\FensaTec\建もの燃費ナビ", "Install"))
+            if (ReadLocalMachineRegistry(out installPath, @"SOFTWARE\VELVIRIO Inc\建もの燃費ナビ", "Install"))
             {
                 productShape = InsMan.ProductShape.Nenpinavi;
                 return true;
@@ -293,7 +293,7 @@ namespace A_sUpdater
 
         private static string GetInstallerPath()
             => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                "FensaTec", "Installer", "c_installer.exe");
+                "VELVIRIO Inc", "Installer", "c_installer.exe");
 
         /// <summary>
         /// 指定ファイルのアプリケーションバージョン取得

@@ -1,6 +1,7 @@
 /*
  * Loads a dependency that the runtime cannot find from a DLL embedded in the running program's
- * manifest resources. The installer's and the patch tool's entry points hook it to AssemblyResolve.
+ * manifest resources. The entry points of the installer, the update checker and the patch tool hook
+ * it to AssemblyResolve.
  */
 using System;
 using System.Linq;

@@ -183,7 +183,9 @@ namespace InsMan
     }
 
     /// <summary>
-    /// Exit codes of the update checker; a non-zero exit counts as a failure.
+    /// Exit codes of the update checker and the installer: NormalEnd when nothing is left to do or
+    /// the mode ran to its end, Restart when the checker started an updater (the product restarts),
+    /// Exception on an error or when the mode stopped early.
     /// </summary>
     public enum ProcessRet
     {

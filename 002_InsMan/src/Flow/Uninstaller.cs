@@ -47,6 +47,8 @@ namespace InsMan.Flow
 		{
 			if (uninsatllProductShape == ProductShape.Non) return false;
 			if (uninsatllProductShape == ProductShape.VelvirioInfo) return false;
+			if (uninsatllProductShape == ProductShape.AD1) return false;
+			if (uninsatllProductShape == ProductShape.AD2) return false;
 
 			//プロダクト情報記録前(ログ送信対応)
 			Log.InitUserInfo(LogType.Uninstall);

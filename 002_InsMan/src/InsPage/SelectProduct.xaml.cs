@@ -79,6 +79,9 @@ namespace InsMan.InsPage
                     installPath = Config.GetDefaultInstallPath(InstallProductShape);
                 }
                 textBoxInstallPath.Text = installPath;
+
+                // A'sのオプションならインストール済みのA'sのフォルダ
+                UpdateInstallTargetPath();
             }
 
             // GoBackで戻った時も呼ばれるため、ツリーの作成は一度だけ
@@ -90,6 +93,8 @@ namespace InsMan.InsPage
             EnableInputCtrl(false);
 
             await InitTreeItemTaskAsync();
+
+            UpdateInstallSizeMessage();
 
             EnableInputCtrl(true);
         }

@@ -23,7 +23,7 @@ namespace InsMan.InsPage
         {
             InitializeComponent();
             InitProgressBar();
-            NextButtonLabel = new LabelData();
+            NextButtonLabel = new LabelData { Text = "次へ" };
             buttonNext.DataContext = NextButtonLabel;
             ErrorMessage = new LabelData();
             errorMessage.DataContext = ErrorMessage;
