@@ -113,6 +113,9 @@ namespace InsMan.Tests
                 Config.SaveInstalledProductInfo(list);
                 Assert.True(Install.IsInstalled(ProductShape.As));
                 Assert.Equal(new[] { "As_Program:1.1.0:7", "As_Data:1.0.0:7" }, Sandbox.Loaded(dir, ProductShape.As));
+                // 暗号化した ObjLoad.dat は書いた文字列のとおりに戻る（パディング分の NUL を付けない）
+                var objLoad = System.IO.File.ReadAllText(Path.Combine(dir, Config.InstallAppCodeFilePath(ProductShape.As)), Config.enc_shift_jis);
+                Assert.DoesNotContain('\0', Crypt.DeCrypt(objLoad));
             }
         }
 

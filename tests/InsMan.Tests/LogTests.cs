@@ -48,5 +48,19 @@ namespace InsMan.Tests
                 Assert.Equal("a|b " + key, columns[13]);
             }
         }
+
+        /// <summary>
+        /// ログ送信のジョブが例外を出しても、送信スレッドもプロセスも止まらず次のジョブが走る
+        /// </summary>
+        [Fact]
+        public void 失敗したジョブの後のジョブも走る()
+        {
+            var worker = new WorkerThread();
+            var done = new System.Threading.ManualResetEventSlim();
+            worker.Add(() => throw new System.InvalidOperationException());
+            worker.Add(() => done.Set());
+            Assert.True(done.Wait(5000));
+            worker.Dispose();
+        }
     }
 }

@@ -50,6 +50,22 @@ namespace InsMan.Tests
         }
 
         /// <summary>
+        /// 一般ユーザーも書ける ProgramData に置かれた接続先設定は、管理者かシステムのファイルと確かめられなければ使わない
+        /// （Mono では所有者を読めないので使わない）
+        /// </summary>
+        [Fact]
+        public void 確かめられない接続先設定は使わない()
+        {
+            using (new Sandbox())
+            {
+                var config = Sandbox.Touch("<Installer><App>http://localhost:1/app</App></Installer>",
+                    Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "VELVIRIO Inc", "Installer.config");
+                Assert.Equal("https://installer-api.example/Installer/app", Config.ServerApi(WebAPI.App));
+                System.IO.File.Delete(config);
+            }
+        }
+
+        /// <summary>
         /// 新しい exe をダウンロードできなければ失敗を返す（Update はそれを見て退けた exe を元に戻す）
         /// </summary>
         [Fact]

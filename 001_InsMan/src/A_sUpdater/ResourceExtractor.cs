@@ -14,13 +14,15 @@ namespace A_sUpdater
         {
             var lastWriteTime = File.GetLastWriteTime(resourceName);
             var strDir1 = Path.GetDirectoryName(filename);
-            if (!Directory.Exists(strDir1))
+            if (!string.IsNullOrEmpty(strDir1) && !Directory.Exists(strDir1))
                 Directory.CreateDirectory(strDir1);
 
             // resourceName must be the full manifest name. FileMode.Create truncates any file
-            // already at filename.
+            // already at filename, so a missing resource fails before the file is opened.
             using (Stream s = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
             {
+                if (s == null)
+                    throw new FileNotFoundException($"{resourceName}が見つかりません", resourceName);
                 using (FileStream fs = new FileStream(filename, FileMode.Create))
                 {
                     Byte[] b = new Byte[s.Length];

@@ -38,9 +38,9 @@ namespace InsMan.Flow
 				return false;
 			}
 
-			if (DownloadNewModlue(installerUpdate, currentInstallerPath))
+			if (DownloadNewModlue(installerUpdate, currentInstallerPath) && WinCtrl.IsSameSigner(currentInstallerPath, tmpInstallerPath))
 			{
-				// ファイルをダウンロードできれば
+				// ファイルをダウンロードでき、自身と同じ発行元の有効な署名があれば
 
 				try
 				{
@@ -66,9 +66,10 @@ namespace InsMan.Flow
 			}
 			else
 			{
-				//インストーラー更新が失敗したら一時ファイルから戻す
+				//インストーラー更新が失敗したら（署名を確かめられないダウンロードは消して）一時ファイルから戻す
 				try
 				{
+					Cmn.File.DeleteFile(currentInstallerPath);
 					System.IO.File.Move(tmpInstallerPath, currentInstallerPath);
 				}
 				catch (Exception ex)

@@ -34,10 +34,10 @@ namespace InsMan.InsPage
                     continue;
                 }
 
-                // ADについては未インストール状態であって、年P/ナビのどちらかがインストールされている場合は除外
+                // ADについてはインストール済みか、年P/ナビのどちらかがインストールされている場合は除外
                 if (ProductShape.AD1 == shape || ProductShape.AD2 == shape)
                 {
-                    if (Cmn.Install.IsInstalled(ProductShape.As) || Cmn.Install.IsInstalled(ProductShape.Nenpinavi))
+                    if (Cmn.Install.IsInstalled(shape) || Cmn.Install.IsInstalled(ProductShape.As) || Cmn.Install.IsInstalled(ProductShape.Nenpinavi))
                     {
                         continue;
                     }

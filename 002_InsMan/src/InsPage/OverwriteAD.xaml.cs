@@ -329,14 +329,14 @@ namespace InsMan.InsPage
             {
                 EnableInputCtrl(false);
 
-                progressBar.Visibility = Visibility.Hidden;
+                progressBar.Visibility = Visibility.Visible;
                 Log.InstallStep("旧環境引継ぎに必要な容量の計算開始");
 
                 InstallNeedSize = await Install.CheckOverwriteAD1SizeAsync(OverwritePaths);
 
                 Log.InstallStep($"旧環境引継ぎに必要な容量：{WinCtrl.FileSizeToString(InstallNeedSize)}");
 
-                progressBar.Visibility = Visibility.Visible;
+                progressBar.Visibility = Visibility.Hidden;
 
                 EnableInputCtrl(true);
             }

@@ -1319,6 +1319,7 @@ namespace InsMan.InsPage
                         if (this.IsDispOverwriteBukkenMDBPage(installProductShapeList, this.RootDrive))
                         {
                             // 物件データのインポートが必要な場合は、物件データのインポートページへ遷移する
+                            this.OverwriteBukkenPage.InitEvent();
                             this.OverwriteBukkenPage.OnNextPageNavigated += () =>
                             {
                                 this.InitInstallTimeCheckPage(installProductShapeList, installLicenseList, null, InstallMode.New);
@@ -1353,6 +1354,7 @@ namespace InsMan.InsPage
                 if (this.IsDispOverwriteBukkenMDBPage(installProductShapeList, this.RootDrive))
                 {
                     // 物件データのインポートが必要な場合は、物件データのインポートページへ遷移する
+                    this.OverwriteBukkenPage.InitEvent();
                     this.OverwriteBukkenPage.OnNextPageNavigated += () =>
                     {
                         this.InitInstallTimeCheckPage(installProductShapeList, installLicenseList, null, InstallMode.New);
@@ -1614,6 +1616,7 @@ namespace InsMan.InsPage
 
                         if (this.IsDispOverwriteBukkenMDBPage(installProductList))
                         {
+                            this.OverwriteBukkenPage.InitEvent();
                             this.OverwriteBukkenPage.OnNextPageNavigated += () =>
                             {
                                 this.InitInstallTimeCheckPage(installProductShapeList, null, installProductList, InstallMode.New);

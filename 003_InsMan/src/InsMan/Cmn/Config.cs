@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Security.Principal;
 using System.Text;
 using System.Windows;
 using System.Xml;
@@ -2029,6 +2030,10 @@ namespace InsMan.Cmn
             {
                 var configPath = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "VELVIRIO Inc"), "Installer.config");
                 if (!System.IO.File.Exists(configPath))
+                    return false;
+                // 一般ユーザーも書き込めるフォルダのため、管理者かシステムが置いたファイルだけを使う
+                var owner = System.IO.File.GetAccessControl(configPath).GetOwner(typeof(SecurityIdentifier)) as SecurityIdentifier;
+                if (!owner.IsWellKnown(WellKnownSidType.BuiltinAdministratorsSid) && !owner.IsWellKnown(WellKnownSidType.LocalSystemSid))
                     return false;
                 var doc = new System.Xml.XmlDocument();
                 doc.XmlResolver = null;

@@ -89,10 +89,12 @@ namespace InsMan.Cmn
                 {
                     using (CryptoStream cs = new CryptoStream(ms, decryptor, CryptoStreamMode.Read))
                     {
-                        // 複合化処理
+                        // 複合化処理（パディングを除いた読めた分だけを文字列にする）
                         byte[] byteDecrypted = new byte[buf.Length];
-                        cs.Read(byteDecrypted, 0, byteDecrypted.Length);
-                        decrypted = Config.enc_shift_jis.GetString(byteDecrypted);
+                        int length = 0, read;
+                        while ((read = cs.Read(byteDecrypted, length, byteDecrypted.Length - length)) > 0)
+                            length += read;
+                        decrypted = Config.enc_shift_jis.GetString(byteDecrypted, 0, length);
                     }
                 }
             }

@@ -170,16 +170,18 @@ namespace InsMan.Cmn
         private static int copyCount;
         private static int fileMaxcount;
 
-        public static void Move(string fromPath, string toPath)
+        public static bool Move(string fromPath, string toPath)
         {
             try
             {
                 System.IO.File.Copy(fromPath, toPath);
                 System.IO.File.Delete(fromPath);
+                return true;
             }
             catch (Exception e)
             {
                 Log.InstallStep(e.Message);
+                return false;
             }
         }
 
@@ -283,15 +285,17 @@ namespace InsMan.Cmn
                 var fromDir = Path.GetDirectoryName(fromFilePath);
                 var toDir = Path.GetDirectoryName(toFilePath);
 
-                var p = new Process();
-                p.StartInfo.Arguments = string.Format("{0} {1} {2} /NP /COPYALL", QuoteArgument(fromDir), QuoteArgument(toDir), QuoteArgument(fileName));
-                p.StartInfo.FileName = robocopy.FullName;
-                p.StartInfo.CreateNoWindow = true;
-                p.StartInfo.UseShellExecute = false;
-                p.Start();
-                await Install.WaitForExitAsync(p);
-                var ret = p.ExitCode < 8 ? true : false;
-                return ret;
+                using (var p = new Process())
+                {
+                    p.StartInfo.Arguments = string.Format("{0} {1} {2} /NP /COPYALL", QuoteArgument(fromDir), QuoteArgument(toDir), QuoteArgument(fileName));
+                    p.StartInfo.FileName = robocopy.FullName;
+                    p.StartInfo.CreateNoWindow = true;
+                    p.StartInfo.UseShellExecute = false;
+                    p.Start();
+                    await Install.WaitForExitAsync(p);
+                    var ret = p.ExitCode < 8 ? true : false;
+                    return ret;
+                }
             }
             catch (Exception)
             {
@@ -393,7 +397,8 @@ namespace InsMan.Cmn
                 }
             }
 
-            // ファイルのコピー
+            // ファイルのコピー（一つでも失敗すればfalseを返す）
+            var result = true;
             IEnumerable<string> files = null;
             try
             {
@@ -402,6 +407,7 @@ namespace InsMan.Cmn
             catch (Exception e)
             {
                 Log.InstallStep(fromPath + "：ファイル一覧取得失敗（ファイルコピーのため）：" + e.Message);
+                result = false;
             }
             if (files != null)
             {
@@ -418,6 +424,10 @@ namespace InsMan.Cmn
                     {
                         ++copyCount;
                         OnCopyProgressChanged(copyCount, fileMaxcount);
+                    }
+                    else
+                    {
+                        result = false;
                     }
                 }
             }
@@ -445,11 +455,14 @@ namespace InsMan.Cmn
                     }
 
                     var newDir = Path.Combine(toPath, dirName);
-                    await CopyDirectoryTaskAsync(dir, newDir, ignoreExts, ignoreRootDirs, false);
+                    if (!await CopyDirectoryTaskAsync(dir, newDir, ignoreExts, ignoreRootDirs, false))
+                    {
+                        result = false;
+                    }
                 }
             }
 
-            return true; // コピー完了
+            return result; // コピー完了
         }
 
         /// <summary>

@@ -138,7 +138,16 @@ namespace InsMan.Cmn
                         ev.Reset();
                     }
                 }
-                if (job != null) job();
+                if (job != null)
+                {
+                    try
+                    {
+                        job();
+                    }
+                    catch (Exception) // ジョブの失敗で後続のジョブとプロセスを止めない
+                    {
+                    }
+                }
             }
         }
 

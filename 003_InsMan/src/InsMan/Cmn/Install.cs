@@ -431,6 +431,10 @@ namespace InsMan.Cmn
 								Log.InstallStep(dataPath.remotePath + "のアクセス失敗：" + ex.Message, true);
 								return false;
 							}
+							finally
+							{
+								webClient.Dispose();
+							}
 							DownloadTimeCheck.Stop();
 							Log.DownloadEnd(info.ProductIdShape, info.DataIdShape, data.installVer, DownloadTimeToString());
 							if (System.IO.File.Exists(downloadDataFilePath))
@@ -765,11 +769,20 @@ namespace InsMan.Cmn
 		
 		private static async Task<bool> ExtractInstallDataToRootTaskAsync(string extractPath, string dataFilePath, InstallProduct info)
 		{
-			Zip.OnExtractProgressChanged+=delegate(object s, ExtractProgressEventArgs e, int n, int m)
+			Zip.ExtractProgressChangedHandler handler = delegate(object s, ExtractProgressEventArgs e, int n, int m)
 			{
 				OnExtractProgressChanged(s, e, n, m, info);
 			};
-			return await Zip.DecompressRootTaskAsync(dataFilePath, extractPath, "ZIP_PASSWORD_PLACEHOLDER");
+			Zip.OnExtractProgressChanged+=handler;
+			try
+			{
+				return await Zip.DecompressRootTaskAsync(dataFilePath, extractPath, "ZIP_PASSWORD_PLACEHOLDER");
+			}
+			finally
+			{
+				// 展開ごとに足した通知は外す（前の製品の通知が重ならないように）
+				Zip.OnExtractProgressChanged-=handler;
+			}
 		}
 
 		
@@ -1262,7 +1275,7 @@ namespace InsMan.Cmn
 			}
 			string ad1FullPath = Path.GetFullPath(installedAD1Path);
 			string checkFullPath = Path.GetFullPath(checkPath);
-			if (ad1FullPath == checkFullPath)
+			if (File.IsSameDir(ad1FullPath, checkFullPath))
 			{
 				Log.InstallStep(string.Format("インストール先にAD-1のインストールを確認"), false);
 				return true;

@@ -396,6 +396,8 @@ namespace InsMan.Cmn
             data.Step = error ? string.Empty : _msg;
             data.AntiProduct = error ? WinCtrl.ReadAntiVirusProduct() : string.Empty;
             Post(data);
+            // ウイルス対策製品はこのエラーの記録だけに載せ、後の記録に残さない
+            data.AntiProduct = string.Empty;
         }
 
         /// <summary>

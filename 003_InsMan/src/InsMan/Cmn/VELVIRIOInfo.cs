@@ -197,9 +197,7 @@ namespace InsMan.Cmn
             {
                 data.UserName = defaultUserName;
             }
-            SaveUserData(data);
-
-            return false;
+            return SaveUserData(data);
         }
 
         static readonly string velvirioInfoStartupRegPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
@@ -368,7 +366,9 @@ namespace InsMan.Cmn
 
             var updaterModule = GetUpdaterFilePath();
             var succeeded = false;
-            if (DownloadUpdaterModlue(installerUpdate, updaterModule))
+            // 自身と同じ発行元の有効な署名があるものだけを実行する
+            if (DownloadUpdaterModlue(installerUpdate, updaterModule)
+                && WinCtrl.IsSameSigner(updaterModule, System.Reflection.Assembly.GetExecutingAssembly().Location))
             {
                 if (!SaveLiblary(updaterModule))
                 {
@@ -672,7 +672,14 @@ namespace InsMan.Cmn
             {
                 foreach (var proc in processes)
                 {
-                    proc.Kill();
+                    try
+                    {
+                        proc.Kill();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // プロセスが終了することは正常動作に含める。残りのプロセスも終了させる。
+                    }
                 }
             }
             catch (Win32Exception e)
@@ -684,11 +691,6 @@ namespace InsMan.Cmn
             {
                 Log.InstallStep(e.Message, true);
                 return false;
-            }
-            catch (InvalidOperationException)
-            {
-                // プロセスが終了することは正常動作に含める。
-                return true;
             }
             catch (Exception e)
             {

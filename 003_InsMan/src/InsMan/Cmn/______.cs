@@ -168,7 +168,8 @@ namespace InsMan.Cmn
             }
             catch (Exception)
             {
-                throw;
+                // 認証に失敗しても Check の呼び出し元へ例外を出さず、接続できないとして返す
+                return false;
             }
         }
     }

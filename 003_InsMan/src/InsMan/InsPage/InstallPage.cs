@@ -128,6 +128,7 @@ namespace InsMan.InsPage
 
         protected void DispErrorPage(InstallProduct errorProduct)
         {
+            RemoveProgressEvents();
             EndInstall();
             WinCtrl.DeterWindowsSleepOFF();
             EnableInputCtrl(true);
@@ -147,6 +148,7 @@ namespace InsMan.InsPage
 
         protected void DispFinishPage(List<ProductShape> selectInstallProductShapeList, List<InstallProduct> installedProductList)
         {
+            RemoveProgressEvents();
             ProgressText.Text = "完了";
             PercentageText.Text = "100%";
 
@@ -178,6 +180,16 @@ namespace InsMan.InsPage
             Log.InstallStep(string.Format("インストール実測：全体 {0}", Install.InstallTimeToString()), false);
 
             NavigationService.Navigate(page);
+        }
+
+        /// <summary>
+        /// インストールで足した進捗の通知を外す（ページが残り続け、通知が重ならないように）
+        /// </summary>
+        private void RemoveProgressEvents()
+        {
+            Install.OnDownloadProgressChanged -= DonwloadProgressChanged;
+            Install.OnExtractProgressChanged -= ExtractProgressChanged;
+            InsMan.Cmn.File.OnCopyProgressChanged -= CopyProgressChanged;
         }
 
         private bool GetTakeOverPremagiInfo(out string[] dirNames, out string outputDirPath,
@@ -618,7 +630,7 @@ namespace InsMan.InsPage
             PercentageText.Text = "0%";
 
             // 2はダウンロードフォルダの削除＋展開
-            InstallDataCountMax = installProductList.Select(pro => pro.dataList.Select(data => data.dataPath.Count()).Sum()).Sum() * 2;
+            InstallDataCountMax = installProductList.Where(pro => null != pro.dataList).Select(pro => pro.dataList.Select(data => data.dataPath.Count()).Sum()).Sum() * 2;
 
             string[] copyDirNames = null;
             string installTargetDir = string.Empty;
@@ -804,7 +816,7 @@ namespace InsMan.InsPage
         private void ConvTotalPercentage(ref int percentage, int nowStep, int maxStep)
         {
             var unit = 100.0 / maxStep;
-            double dlPercentage = (percentage == 0) ? 0 : (percentage / maxStep);
+            double dlPercentage = (percentage == 0) ? 0 : (percentage / (double)maxStep);
             var step = unit * (nowStep - 1);
             percentage = (int)(step + dlPercentage);
 
