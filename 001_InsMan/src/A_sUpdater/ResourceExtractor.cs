@@ -13,9 +13,9 @@ namespace A_sUpdater
         public static void ExtractResourceToFile(string resourceName, string filename)
         {
             var lastWriteTime = File.GetLastWriteTime(resourceName);
-            var strDir1 = Path.GetDirectoryName(filename);
-            if (!string.IsNullOrEmpty(strDir1) && !Directory.Exists(strDir1))
-                Directory.CreateDirectory(strDir1);
+            var strDir = Path.GetDirectoryName(filename);
+            if (!string.IsNullOrEmpty(strDir) && !Directory.Exists(strDir))
+                Directory.CreateDirectory(strDir);
 
             // resourceName must be the full manifest name. FileMode.Create truncates any file
             // already at filename, so a missing resource fails before the file is opened.

@@ -355,14 +355,14 @@ namespace InsMan.InsPage
         {
             Log.InstallStep($"{Config.ProductName(InstallProductShape)}のインストール情報(Tree)の取得開始", false);
 
-            InstallProductConfig task = new InstallProductConfig();
+            InstallProductConfig productConfig = new InstallProductConfig();
 
-            task.OnDownloadProgressChanged += (object s, System.Net.DownloadProgressChangedEventArgs e) =>
+            productConfig.OnDownloadProgressChanged += (object s, System.Net.DownloadProgressChangedEventArgs e) =>
             {
                 ProgressBar_Tree.Value = e.ProgressPercentage;
             };
 
-            InstallProduct data = await task.DownloadInstallConfigTaskAsync((int)(InstallProductShape));
+            InstallProduct data = await productConfig.DownloadInstallConfigTaskAsync((int)(InstallProductShape));
 
             ProgressBar_Tree.Visibility = Visibility.Hidden;
             ProgressBar_Tree.IsIndeterminate = false;

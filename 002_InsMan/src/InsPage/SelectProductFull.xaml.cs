@@ -151,11 +151,11 @@ namespace InsMan.InsPage
         {
             if (this.DownloadTreeInfo == null) return;
 
-            Install.GetProductList(out InstallProduct list, this.DownloadTreeInfo, this.InstallLicenseInfo, null, this.optionType);
-            Install.SortInstallVer(ref list);
+            Install.GetProductList(out InstallProduct rootProduct, this.DownloadTreeInfo, this.InstallLicenseInfo, null, this.optionType);
+            Install.SortInstallVer(ref rootProduct);
 
             var productList = new ObservableCollection<ProductData>();
-            MakeProductData(ref productList, list);
+            MakeProductData(ref productList, rootProduct);
 
             lsitViewItemSource.Clear();
 

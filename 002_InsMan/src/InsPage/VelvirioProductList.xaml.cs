@@ -1725,14 +1725,14 @@ namespace InsMan.InsPage
                 }
             }
 
-            if (page is SelectProductFull selectProductFullPage1)
+            if (page is SelectProductFull selectProductFullPage)
             {
-                var licenseInfo = this.GetInstallLicenseInfo(allPageList, installLicenseList, selectProductFullPage1.InstallProductShape);
-                if (selectProductFullPage1.InstallLicenseInfo == null ||
-                     selectProductFullPage1.InstallLicenseInfo.LicenseId != licenseInfo.LicenseId)
+                var licenseInfo = this.GetInstallLicenseInfo(allPageList, installLicenseList, selectProductFullPage.InstallProductShape);
+                if (selectProductFullPage.InstallLicenseInfo == null ||
+                     selectProductFullPage.InstallLicenseInfo.LicenseId != licenseInfo.LicenseId)
                 {
-                    selectProductFullPage1.InstallLicenseInfo = licenseInfo;
-                    selectProductFullPage1.UpdateTreeItem();
+                    selectProductFullPage.InstallLicenseInfo = licenseInfo;
+                    selectProductFullPage.UpdateTreeItem();
                 }
             }
         }

@@ -1096,7 +1096,7 @@ namespace InsMan.Cmn
 		
 		public async static Task<bool> CopyAD1Content(string targetPath, string ad1RootPath)
 		{
-			AD1SettingDir[] array = new AD1SettingDir[]
+			AD1SettingDir[] contentDirs = new AD1SettingDir[]
 			{
 				AD1SettingDir.PARTS,
 				AD1SettingDir.PARTSBMP
@@ -1115,7 +1115,7 @@ namespace InsMan.Cmn
 				"ニチハ",
 				"タイプ別"
 			};
-			foreach (AD1SettingDir item in array)
+			foreach (AD1SettingDir item in contentDirs)
 			{
 				string dirName = Enum.GetName(typeof(AD1SettingDir), item);
 				string ad1Path = Path.Combine(ad1RootPath, dirName);
@@ -1189,9 +1189,9 @@ namespace InsMan.Cmn
 		{
 			await CopyAD1Content(targetPath, ad1RootPath);
 			await CopyAD1Exes(targetPath, ad1RootPath);
-			AD1SettingDir[] array = (AD1SettingDir[])Enum.GetValues(typeof(AD1SettingDir));
+			AD1SettingDir[] settingDirs = (AD1SettingDir[])Enum.GetValues(typeof(AD1SettingDir));
 
-			foreach (AD1SettingDir item in array)
+			foreach (AD1SettingDir item in settingDirs)
 			{
 				switch (item)
 				{

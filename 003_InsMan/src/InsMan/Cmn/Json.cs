@@ -12,12 +12,12 @@ namespace InsMan.Cmn
 
         public static string MakeUpdateConfigPostData(List<InstallProduct> productList)
         {
-            var l = new List<string>();
-            foreach (var i in productList)
+            var dataIds = new List<string>();
+            foreach (var product in productList)
             {
-                l.Add(i.dataId.ToString());
+                dataIds.Add(product.dataId.ToString());
             }
-            return JsonConvert.SerializeObject(l);
+            return JsonConvert.SerializeObject(dataIds);
         }
 
         public static string MakeDownloadConfigPostData(int productId)

@@ -61,9 +61,9 @@ namespace InsMan.Cmn
             public string ShopName { get; set; }
         }
 
-        static bool LoadInformationsVer(out string var, string dir)
+        static bool LoadInformationsVer(out string ver, string dir)
         {
-            var = string.Empty;
+            ver = string.Empty;
             var path = System.IO.Path.Combine(dir, "Informations.xml");
             if (!System.IO.File.Exists(path))
             {
@@ -77,8 +77,8 @@ namespace InsMan.Cmn
                 try
                 {
                     var result = serializer.Deserialize(r) as response;
-                    var = result.version;
-                    return !string.IsNullOrEmpty(var);
+                    ver = result.version;
+                    return !string.IsNullOrEmpty(ver);
                 }
                 catch (Exception e)
                 {

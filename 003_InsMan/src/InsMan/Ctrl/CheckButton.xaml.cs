@@ -6,7 +6,6 @@
  * IsEnabled changes, so the logo follows the enabled state whichever is set first. A transparent
  * button spanning all three grid rows catches presses over the whole tile.
  */
-using Cfg = InsMan;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -23,14 +22,14 @@ namespace InsMan.Ctrl
         /// Registered under the name Product, which is the name XAML and bindings use.
         /// OnImageChanged only runs when a value different from the default Non is set.
         /// </summary>
-        public static readonly DependencyProperty ImagePathProperty = DependencyProperty.Register(
-            "Product", typeof(Cfg.ProductShape), typeof(CheckButton),
-                                new FrameworkPropertyMetadata(Cfg.ProductShape.Non, new PropertyChangedCallback(OnImageChanged)));
+        public static readonly DependencyProperty ProductProperty = DependencyProperty.Register(
+            "Product", typeof(ProductShape), typeof(CheckButton),
+                                new FrameworkPropertyMetadata(ProductShape.Non, new PropertyChangedCallback(OnImageChanged)));
 
-        public Cfg.ProductShape Product
+        public ProductShape Product
         {
-            get => (Cfg.ProductShape)GetValue(ImagePathProperty);
-            set => SetValue(ImagePathProperty, value);
+            get => (ProductShape)GetValue(ProductProperty);
+            set => SetValue(ProductProperty, value);
         }
 
         public static readonly DependencyProperty TitleProperty = DependencyProperty.Register(
@@ -93,18 +92,18 @@ namespace InsMan.Ctrl
         }
         private static void OnImageChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
-            if (obj is CheckButton image)
+            if (obj is CheckButton chk)
             {
                 // Assigning Title fires OnTitleChanged, which fills the name label, so any Title
                 // set earlier is replaced by the configured product name.
-                image.Title = Cmn.Config.ProductName(image.Product);
-                if (image.IsEnabled)
+                chk.Title = Cmn.Config.ProductName(chk.Product);
+                if (chk.IsEnabled)
                 {
-                    image.iconImage.Source = Cmn.Install.GetLogoImage(image.Product);
+                    chk.iconImage.Source = Cmn.Install.GetLogoImage(chk.Product);
                 }
                 else
                 {
-                    var bitmap = Cmn.Install.GetLogoImage(image.Product);
+                    var bitmap = Cmn.Install.GetLogoImage(chk.Product);
                     // Gray32Float carries no alpha, so transparent areas of the logo would turn
                     // solid. Using the original bitmap as an OpacityMask brush puts its
                     // transparency back onto the grey copy.
@@ -115,9 +114,9 @@ namespace InsMan.Ctrl
                     {
                         greyImage.Freeze();
                     }
-                    image.iconImage.Source = greyImage;
+                    chk.iconImage.Source = greyImage;
                     var brush = new ImageBrush(bitmap);
-                    image.iconImage.OpacityMask = brush;
+                    chk.iconImage.OpacityMask = brush;
                 }
             }
         }
@@ -150,22 +149,22 @@ namespace InsMan.Ctrl
         /// </summary>
         private static void Image_IsEnabledChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            var image = sender as CheckButton;
-            if (image.IsEnabled)
+            var chk = sender as CheckButton;
+            if (chk.IsEnabled)
             {
-                image.iconImage.Source = Cmn.Install.GetLogoImage(image.Product);
+                chk.iconImage.Source = Cmn.Install.GetLogoImage(chk.Product);
             }
             else
             {
-                var bitmap = Cmn.Install.GetLogoImage(image.Product);
+                var bitmap = Cmn.Install.GetLogoImage(chk.Product);
                 var greyImage = new System.Windows.Media.Imaging.FormatConvertedBitmap(bitmap, System.Windows.Media.PixelFormats.Gray32Float, null, 0);
                 if (greyImage.CanFreeze && !greyImage.IsFrozen)
                 {
                     greyImage.Freeze();
                 }
-                image.iconImage.Source = greyImage;
+                chk.iconImage.Source = greyImage;
                 var brush = new ImageBrush(bitmap);
-                image.iconImage.OpacityMask = brush;
+                chk.iconImage.OpacityMask = brush;
             }
         }
     }

@@ -6,7 +6,6 @@
  * derives each ancestor from its direct children, and CheckChildAllItem derives a node from all of
  * its leaves.
  */
-using Cfg = InsMan;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -19,7 +18,7 @@ namespace InsMan.Ctrl
 {
     public class CheckTreeSource : INotifyPropertyChanged
     {
-        public Cfg.InstallProduct InstallInfo { get; set; } = null;
+        public InstallProduct InstallInfo { get; set; } = null;
 
         private bool _IsEnabled = true;
         public bool IsEnabled

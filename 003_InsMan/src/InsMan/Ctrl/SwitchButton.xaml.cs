@@ -124,11 +124,11 @@ namespace InsMan.Ctrl
         /// </summary>
         private void ChangeColor()
         {
-            var brushGrayFrame = new SolidColorBrush()
+            var brushFrameOn = new SolidColorBrush()
             {
                 Color = Color.FromRgb(0x9f, 0x26, 0x3c)
             };
-            var brushGrayFrameOff = new SolidColorBrush()
+            var brushFrameOff = new SolidColorBrush()
             {
                 Color = Color.FromRgb(0xcb, 0xcb, 0xcb)
             };
@@ -141,7 +141,7 @@ namespace InsMan.Ctrl
                 Color = Colors.White
             };
             this.gridArea.Background = (bool)this.checkBox.IsChecked ? brushBgOn : brushBgOff;
-            this.frame.BorderBrush = (bool)this.checkBox.IsChecked ? brushGrayFrame : brushGrayFrameOff;
+            this.frame.BorderBrush = (bool)this.checkBox.IsChecked ? brushFrameOn : brushFrameOff;
         }
 
         /// <summary>
