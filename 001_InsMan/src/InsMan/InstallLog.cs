@@ -23,8 +23,7 @@ namespace InsMan
         static string LogDir()
         {
             string tempPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Northwind Soft", "Installer");
-            var LogDirPath = Path.Combine(tempPath, "LOG");
-            return LogDirPath;
+            return Path.Combine(tempPath, "LOG");
         }
 
         static string InstallerLogFilePath(bool debug = false)

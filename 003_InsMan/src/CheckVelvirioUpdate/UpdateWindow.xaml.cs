@@ -24,7 +24,7 @@ namespace CheckVelvirioUpdate
             public IntPtr hIcon;
             public int iSysIconIndex;
             public int iIcon;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_PATH)]
             public string szPath;
         }
 
@@ -217,7 +217,7 @@ namespace CheckVelvirioUpdate
 
         public bool? CheckNextSkipFlg()
         {
-            return (bool?)this.checkBox_skip.IsChecked;
+            return this.checkBox_skip.IsChecked;
         }
 
         private void hyperlinkPrivacy_RequestNavigate(object sender, RequestNavigateEventArgs e)

@@ -823,7 +823,7 @@ namespace InsMan.Cmn
 		
 		public static void DeleteTempData(string installPath)
 		{
-			File.DeleteDirectory(Path.Combine(installPath, "installtemp"));
+			File.DeleteDirectory(Path.Combine(installPath, tmpDirName));
 		}
 
 		

@@ -122,7 +122,6 @@ namespace InsMan.Cmn
         #endregion
 
         #region ログ生成用データ作成
-        #region ログ生成用データ作成
         /// <summary>
         /// ログ生成用データ作成
         /// </summary>
@@ -171,7 +170,6 @@ namespace InsMan.Cmn
                 }
             }));
         }
-        #endregion
         #endregion
         #region ダウンロード処理ログ送信
         /// <summary>

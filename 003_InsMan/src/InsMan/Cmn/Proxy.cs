@@ -66,7 +66,7 @@ namespace InsMan.Cmn
                 if (webEx.Status == WebExceptionStatus.ProtocolError)
                 {
                     HttpWebResponse res = (webEx.Response as HttpWebResponse);
-                    if ((int) res.StatusCode == 407)
+                    if (res.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
                     {
                         var loginFormMessage = AuthMessage(res);
                         if (AuthenticateProxy(uri, loginFormMessage))

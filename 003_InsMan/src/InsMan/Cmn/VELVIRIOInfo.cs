@@ -580,7 +580,7 @@ namespace InsMan.Cmn
 
         public static string CopyVelvirioInfoInstaller()
         {
-            Log.InstallStep(string.Format("{0}", $"CPUINFOInstaller本体の登録開始"), false);
+            Log.InstallStep("CPUINFOInstaller本体の登録開始", false);
             var installerPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
             var copyPath = System.IO.Path.Combine(GetDefaultInstallDir(), VELVIRIOInfoStandaloneInstallerName);
 
@@ -606,7 +606,7 @@ namespace InsMan.Cmn
         {
             var displayIcon = GetDefaultInstallPath();
             var cmd = CopyVelvirioInfoInstaller();
-            var strCmd = string.Format("{0} /{1} {2}", cmd, Enum.GetName(typeof(CommandKey), CommandKey.UninstallProductId), 100);
+            var strCmd = string.Format("{0} /{1} {2}", cmd, Enum.GetName(typeof(CommandKey), CommandKey.UninstallProductId), (int)ProductShape.VelvirioInfo);
             return WinCtrl.RegUninstallInfo(displayIcon, strCmd, ProductShape.VelvirioInfo);
         }
 
@@ -615,7 +615,7 @@ namespace InsMan.Cmn
             var displayIcon = GetDefaultInstallPath();
             var main = Config.InstalledAppDataPath(ProductShape.Non);
             var cmd = System.IO.Path.Combine(main, Config.InstallerModuleName());
-            var strCmd = string.Format("{0} /{1} {2}", cmd, Enum.GetName(typeof(CommandKey), CommandKey.UninstallProductId), 100);
+            var strCmd = string.Format("{0} /{1} {2}", cmd, Enum.GetName(typeof(CommandKey), CommandKey.UninstallProductId), (int)ProductShape.VelvirioInfo);
             return WinCtrl.RegUninstallInfo(displayIcon, strCmd, ProductShape.VelvirioInfo);
         }
 

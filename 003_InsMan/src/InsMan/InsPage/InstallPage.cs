@@ -501,8 +501,7 @@ namespace InsMan.InsPage
             List<InstallProduct> installProductList,
             OverwriteSettingPaths overwritePaths)
         {
-            var res = await DownloadDataTaskAsync(installProductShapeList, installProductList, overwritePaths, InstallMode.New, dataList, OptionInstall.Non);
-            return res;
+            return await DownloadDataTaskAsync(installProductShapeList, installProductList, overwritePaths, InstallMode.New, dataList, OptionInstall.Non);
         }
 
         public async Task<bool> EasyInstallStart(List<ProductShape> installProductShapeList, List<LiInfo> installLicenseList,
@@ -512,9 +511,7 @@ namespace InsMan.InsPage
 
             var installProductList = await Install.DownlaodAllInstallProductList(installProductShapeList, installLicenseList, rootDir, optionType);
 
-            var res = await DownloadDataTaskAsync(installProductShapeList, installProductList, overwritePaths, InstallMode.New, null, optionType);
-
-            return res;
+            return await DownloadDataTaskAsync(installProductShapeList, installProductList, overwritePaths, InstallMode.New, null, optionType);
         }
 
         public void CreateInstallDirs(List<InstallProduct> installProductList)
@@ -833,7 +830,7 @@ namespace InsMan.InsPage
                 now = max;
             }
 
-            int dlPercentage = (max <= 0) ? 0 : (int)(((double)now / (double)max) * 100);
+            int dlPercentage = (max <= 0) ? 0 : (int)(((double)now / max) * 100);
             var dlPercentageLabel = dlPercentage;
 
             // 全体の進捗率を算出
@@ -867,7 +864,7 @@ namespace InsMan.InsPage
         // 解凍・展開進捗表示
         protected void ExtractProgressChanged(object sender, ExtractProgressEventArgs e, int nowCount, int maxCount, InstallProduct info)
         {
-            int dlPercentage = (maxCount <= 0) ? 0 : (int)(((double)nowCount / (double)maxCount) * 100);
+            int dlPercentage = (maxCount <= 0) ? 0 : (int)(((double)nowCount / maxCount) * 100);
             var dlPercentageLabel = dlPercentage;
 
             // 全体の進捗率を算出
