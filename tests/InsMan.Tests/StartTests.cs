@@ -61,11 +61,11 @@ namespace InsMan.Tests
         public void PatchToolEmbedsEveryPayloadItWrites()
         {
             string root = Root();
-            string src = System.IO.File.ReadAllText(Path.Combine(root, "001_InsMan/src/A_sUpdater/App.xaml.cs"));
+            string src = System.IO.File.ReadAllText(Path.Combine(root, "src/A_sUpdater/App.xaml.cs"));
             string[] payload = Regex.Matches(src, "\"(A_sUpdater\\.Resource\\.[^\"]+)\"").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
 
             string config = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name;
-            string exe = Path.Combine(root, "001_InsMan/src/A_sUpdater/bin", config, "net48/A_sUpdater.exe");
+            string exe = Path.Combine(root, "src/A_sUpdater/bin", config, "net48/A_sUpdater.exe");
             string[] names = Assembly.ReflectionOnlyLoadFrom(exe).GetManifestResourceNames();
 
             Assert.Equal(7, payload.Length);
