@@ -1,5 +1,3 @@
-using System;
-
 namespace InsMan.InsPage {
     /// <summary>
     /// OverwriteBukkenMDB
